@@ -133,7 +133,6 @@ namespace F500BacNetEvaluation.Helper
                     {
                         if (searchCounter != null)
                         {
-                            // This timeout message is built but never passed to searchCounter.
                             var message = string.Empty;
 
                             if (_isMACIdRange)
@@ -144,6 +143,8 @@ namespace F500BacNetEvaluation.Helper
                             {
                                 message = "No device found with MAC address " + _fromMACId.ToString();
                             }
+
+                            searchCounter.Invoke(message);
                         }
 
                         // Throwing on timeout sends control to the catch below, which closes the

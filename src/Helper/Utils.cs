@@ -1,5 +1,4 @@
 using F500BacNetEvaluation.Forms;
-using F500BacNetEvaluation.Models;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -37,6 +36,32 @@ namespace F500BacNetEvaluation.Helper
                 return false;
 
             return true;
+        }
+
+        /// <summary>
+        /// Runs the function, trying again after delay ms whenever it throws TException, up to
+        /// maxRetry tries in all; when every try threw, returns default(TResult)
+        /// </summary>
+        /// <param name="function">Function to run</param>
+        /// <param name="maxRetry">Number of tries</param>
+        /// <param name="delay">Wait before the next try, in ms</param>
+        /// <returns>The function's result</returns>
+        public static TResult Retry<TException, TResult>(Func<TResult> function, int maxRetry, int delay) where TException : Exception
+        {
+            for (int tries = 1; tries <= maxRetry; tries++)
+            {
+                try
+                {
+                    return function();
+                }
+                catch (TException)
+                {
+                    if (tries < maxRetry)
+                        System.Threading.Thread.Sleep(delay);
+                }
+            }
+
+            return default(TResult);
         }
 
         /// <summary>
