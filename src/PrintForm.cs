@@ -318,6 +318,10 @@ namespace F500BacNetEvaluation
         private void PrintForm_Load(object sender, EventArgs e)
         {
             dgPrintGrid.CellBorderStyle = DataGridViewCellBorderStyle.None;
+            // Under Mono a column's inherited style has no font, and the header print measures and
+            // draws with it; the columns are made again when the form shows, so it is set here.
+            foreach (DataGridViewColumn column in dgPrintGrid.Columns)
+                column.DefaultCellStyle.Font = dgPrintGrid.DefaultCellStyle.Font;
         }
 
         #endregion

@@ -58,7 +58,7 @@ namespace F500BacNetEvaluation.Tests
             PreviewPrintController preview = new PreviewPrintController();
             document.PrintController = preview;
 
-            document.Print();
+            Assert.Empty(Ui.Answering(document.Print));
 
             PreviewPageInfo[] pages = preview.GetPreviewPageInfo();
             Assert.True(pages.Length > 1);
