@@ -318,10 +318,10 @@ namespace F500BacNetEvaluation
         private void PrintForm_Load(object sender, EventArgs e)
         {
             dgPrintGrid.CellBorderStyle = DataGridViewCellBorderStyle.None;
-            // Under Mono a column's inherited style has no font, and the header print measures and
-            // draws with it; the columns are made again when the form shows, so it is set here.
+            // Under Mono a column's inherited style leaves out the grid's font and colour, which the
+            // header print uses; the columns are made again when the form shows, so they are set here.
             foreach (DataGridViewColumn column in dgPrintGrid.Columns)
-                column.DefaultCellStyle.Font = dgPrintGrid.DefaultCellStyle.Font;
+                column.DefaultCellStyle = dgPrintGrid.DefaultCellStyle;
         }
 
         #endregion

@@ -63,8 +63,12 @@ namespace F500BacNetEvaluation.Tests
             PreviewPageInfo[] pages = preview.GetPreviewPageInfo();
             Assert.True(pages.Length > 1);
             Point header = new Point(document.DefaultPageSettings.Margins.Left + 3, document.DefaultPageSettings.Margins.Top + 3);
-            foreach (PreviewPageInfo page in pages)
-                Assert.Equal(Color.LightGray.ToArgb(), ((Bitmap)page.Image).GetPixel(header.X, header.Y).ToArgb());
+            foreach (Bitmap page in pages.Select(info => (Bitmap)info.Image))
+            {
+                Assert.Equal(Color.LightGray.ToArgb(), page.GetPixel(header.X, header.Y).ToArgb());
+                // The header text is drawn in the grid's blue.
+                Assert.Contains(Enumerable.Range(0, 15).SelectMany(y => Enumerable.Range(0, 100).Select(x => page.GetPixel(header.X + x, header.Y + y))), pixel => pixel.B > pixel.R + 100);
+            }
         }
     }
 }
