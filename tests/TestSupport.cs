@@ -158,11 +158,11 @@ namespace F500BacNetEvaluation.Tests
         /// </summary>
         protected bool PortIsOpen()
         {
-            var ls = Process.Start(new ProcessStartInfo("bash", "-c \"ls -l /proc/" + Process.GetCurrentProcess().Id + "/fd\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            string fds = ls.StandardOutput.ReadToEnd();
-            ls.WaitForExit();
-            string target = Process.Start(new ProcessStartInfo("readlink", Port) { UseShellExecute = false, RedirectStandardOutput = true }).StandardOutput.ReadToEnd().Trim();
-            return fds.Contains(target + "\n");
+            // The fd links of this process end in the pty that Port links to when the port is open.
+            string command = "ls -l /proc/" + Process.GetCurrentProcess().Id + "/fd | grep -q -- \"-> $(readlink " + Port + ")$\"";
+            Process check = Process.Start(new ProcessStartInfo("bash", "-c '" + command + "'") { UseShellExecute = false });
+            check.WaitForExit();
+            return check.ExitCode == 0;
         }
 
         public override void Dispose()
