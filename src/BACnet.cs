@@ -80,35 +80,45 @@ namespace F500BacNetEvaluation
         }
         /// <summary>
         /// Runs once per I-Am; a device ID already in the list returns at once, so each device is
-        /// reported only once.
+        /// reported only once. A device whose object list could not be read is taken off the list
+        /// again, so its next I-Am is handled anew.
         /// </summary>
         private async void handler_OnIam(BacnetClient sender, BacnetAddress adr, uint device_id, uint max_apdu,
            BacnetSegmentations segmentation, ushort vendor_id)
         {
+            BacNode node = new BacNode(adr, device_id);
             try
             {
                 // Set before the duplicate check, so a repeated I-Am from a known device still
                 // marks a device as found.
                 _deviceFound = true;
-                foreach (var item in _deviceList)
+                lock (_deviceList)
                 {
-                    if (item.getAdd(device_id) != null) { return; }
+                    foreach (var item in _deviceList)
+                    {
+                        if (item.getAdd(device_id) != null) { return; }
+                    }
+                    _deviceList.Add(node);
                 }
-                _deviceList.Add(new BacNode(adr, device_id));
                 // This blocks the calling thread for a second before the object list is read.
                 System.Threading.Thread.Sleep(1000); // Improve device control
-                // DeviceID and _objectList are shared fields, so two devices answering close
-                // together can overwrite each other's values.
-                DeviceID = Convert.ToInt32(device_id);
+                // Each I-Am keeps its own ID and object list until the alert, so two devices
+                // answering close together do not overwrite each other's values.
+                int deviceID = Convert.ToInt32(device_id);
                 BacnetObjectId bacnetObject = new BacnetObjectId(BacnetObjectTypes.OBJECT_DEVICE, device_id);
-                _objectList = await sender.ReadPropertyAsync(adr,bacnetObject, BacnetPropertyIds.PROP_OBJECT_LIST);
+                IList<BacnetValue> objectList = await sender.ReadPropertyAsync(adr,bacnetObject, BacnetPropertyIds.PROP_OBJECT_LIST);
+                DeviceID = deviceID;
+                _objectList = objectList;
 
                 // Only the first byte of the MS/TP address is reported, which is the device's MAC.
-                if (_deviceAlert != null) _deviceAlert(DeviceID, _objectList,Convert.ToInt32(adr.adr[0]));
+                if (_deviceAlert != null) _deviceAlert(deviceID, objectList,Convert.ToInt32(adr.adr[0]));
             }
             catch (Exception)
                 {
-                   
+                    lock (_deviceList)
+                    {
+                        _deviceList.Remove(node);
+                    }
                 }
         }
 
@@ -145,6 +155,8 @@ namespace F500BacNetEvaluation
             BacnetValue objectValue=new BacnetValue();
             if (bacnetObject.type == BacnetObjectTypes.OBJECT_BINARY_VALUE)
             {
+                // Binary states go out as enumerated, so a bool or int becomes 0 or 1 here.
+                value = Convert.ToUInt32(value);
                 objectValue = new BacnetValue(BacnetApplicationTags.BACNET_APPLICATION_TAG_ENUMERATED, value);
             }
             else if (bacnetObject.type == BacnetObjectTypes.OBJECT_CHARACTERSTRING_VALUE)

@@ -139,11 +139,12 @@ namespace F500BacNetEvaluation
         }
 
         /// <summary>
-        /// Runs on the UI thread once the polling loop ends. This is the normal place where the
-        /// port is closed after polling.
+        /// Runs on the UI thread once the polling loop ends, also when it ended with an error,
+        /// which is then shown. This is the normal place where the port is closed after polling.
         /// </summary>
         private void PollSensorWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            _stopPolling = true;
             Utils.ChangeButtonText(this, btnConnect, Messages.BUTTON_CONNECT);
             Utils.EnableButton(this, btnSettings, true);
             btnSettings.BackgroundImage = Properties.Resources.settings;
@@ -153,6 +154,9 @@ namespace F500BacNetEvaluation
 
             if (_bACnet != null)
                 _bACnet.Close();
+
+            if (e.Error != null)
+                Messages.Show(e.Error.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         private void PollSensorWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -182,7 +186,7 @@ namespace F500BacNetEvaluation
                 for (int j = 0; j < treeDisplay.Nodes[i].Nodes.Count; j++)
                 {
                     //Color read nodes alone
-                    treeDisplay.Nodes[i].Nodes[j].ForeColor = Color.Blue;
+                    this.Invoke((MethodInvoker)(() => treeDisplay.Nodes[i].Nodes[j].ForeColor = Color.Blue));
 
                     for (int k = 0; k < treeDisplay.Nodes[i].Nodes[j].Nodes.Count; k++)
                     {
@@ -594,8 +598,9 @@ namespace F500BacNetEvaluation
 
         private void formMain_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Closing is refused while polling runs, so the worker never touches a disposed form.
-            if (!_stopPolling)
+            // Closing is refused while polling runs, and while a disconnect waits for the worker's
+            // current read, so the worker never touches a disposed form.
+            if (!_stopPolling || btnConnect.Text == Messages.BUTTON_DISCONNECTING)
             {
                 Messages.Show(Messages.DISCONNECT_BACNET_DEVICE, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 e.Cancel = true;

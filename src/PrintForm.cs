@@ -72,14 +72,14 @@ namespace F500BacNetEvaluation
         {
             try
             {
-                PrintDialog printDialog = new PrintDialog();
+                using PrintDialog printDialog = new PrintDialog();
                 printDialog.Document = this.printDocument;
                 printDialog.UseEXDialog = true;
 
                 if (DialogResult.OK == printDialog.ShowDialog())
                 {
                     this.printDocument.DocumentName = "Test Page Print";
-                    PrintPreviewDialog ppd = new PrintPreviewDialog();
+                    using PrintPreviewDialog ppd = new PrintPreviewDialog();
                     ppd.Document = printDocument;
                     ppd.ShowDialog();
                 }
@@ -107,6 +107,7 @@ namespace F500BacNetEvaluation
                 _columnLefts.Clear();
                 _columnWidths.Clear();
                 _cellHeight = 0;
+                _headerHeight = 0;
                 _row = 0;
                 _firstPage = true;
                 _newPage = true;
@@ -147,8 +148,8 @@ namespace F500BacNetEvaluation
                         double columnWidthPercentage = (double)dgvGridCol.Width / (double)_totalWidth * _totalWidth;
                         columnWidth = (int)Math.Floor(columnWidthPercentage * ((double)e.MarginBounds.Width / (double)_totalWidth));
 
-                        // Keeping the header height constant.
-                        this._headerHeight = (int)e.Graphics.MeasureString(dgvGridCol.HeaderText, dgvGridCol.InheritedStyle.Font, columnWidth).Height + 11;
+                        // The tallest header text sets the header height of every column.
+                        this._headerHeight = Math.Max(this._headerHeight, (int)e.Graphics.MeasureString(dgvGridCol.HeaderText, dgvGridCol.InheritedStyle.Font, columnWidth).Height + 11);
 
                         // Save width and height of headres
                         _columnLefts.Add(left);
@@ -262,16 +263,17 @@ namespace F500BacNetEvaluation
                 if (saveFileDialog.ShowDialog() == DialogResult.OK)
                 {
                     // An existing file at the chosen path is deleted first. WriteAllLines then
-                    // creates the file fresh.
+                    // creates the file fresh; a file that cannot be deleted is reported and left.
                     if (File.Exists(saveFileDialog.FileName))
                     {
                         try
                         {
                             File.Delete(saveFileDialog.FileName);
                         }
-                        catch (IOException ex)
+                        catch (Exception ex)
                         {
-                            throw new Exception(ex.Message);
+                            Messages.Show(Messages.ERR_SAVE_FILE + Environment.NewLine + ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            return;
                         }
                     }
 

@@ -131,13 +131,10 @@ namespace F500BacNetEvaluation
                 if (temp.ToString().Contains("//"))
                 {
                     int newComment = temp.ToString().IndexOf("//");
-                    // One extra character before the "//" is dropped, on the assumption that a
-                    // space separates value and comment. For "9600 // baud" this yields "9600"; if
-                    // "//" is the first character, the length becomes -1 and Substring throws.
-                    return (temp.ToString().Substring(0, newComment - 1));
+                    // Everything before the "//" is kept and trimmed, so "9600 // baud" and
+                    // "9600// baud" both yield "9600", and a value that is only a comment is empty.
+                    return (temp.ToString().Substring(0, newComment).Trim());
                 }
-                // Only a value without a comment is trimmed; the comment branch above returns its
-                // text untrimmed.
                 return temp.ToString().Trim();
             }
             catch (Exception ex)
@@ -190,10 +187,10 @@ namespace F500BacNetEvaluation
             GetPrivateProfileString(Section, Key, "", temp, 255, this._iniFilePath);
             if (temp.ToString().Contains("//"))
             {
-                // Unlike the other overload, this keeps every character before "//", so "9600 //
-                // baud" returns "9600 " with the trailing space; int.TryParse still accepts it.
+                // Every character before "//" is kept and trimmed, so "9600 // baud" returns
+                // "9600".
                 int intValueEndPoint = temp.ToString().IndexOf("//");
-                var readData = temp.ToString().Substring(0, intValueEndPoint);
+                var readData = temp.ToString().Substring(0, intValueEndPoint).Trim();
                 return readData;
             }
             return temp.ToString().Trim();

@@ -28,7 +28,7 @@ namespace F500BacNetEvaluation
                     return;
                 }
 
-                // Any exception escaping the UI loop is swallowed, so the process ends silently.
+                // Any exception escaping the UI loop is shown before the process ends.
                 try
                 {
                     Application.EnableVisualStyles();
@@ -37,6 +37,7 @@ namespace F500BacNetEvaluation
                 }
                 catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
         }

@@ -61,6 +61,21 @@ namespace F500BacNetEvaluation.Tests
             Assert.Empty(Ui.Field<DataTable>(addressChanger, "_results").Rows);
         }
 
+        [Fact]
+        public void RangeStopsOnceItsLastIdIsAssigned()
+        {
+            SaveSettings(Port, "9600", true, 4, 6);
+            SensorIdHandler handler = new SensorIdHandler(new ProcessINIFile(), Port, 9600);
+            var messages = new System.Collections.Generic.List<string>();
+            handler.ShowMessage += (message, buttons, icon) => messages.Add(message);
+            AssignerSettings settings = new AssignerSettings { Count = 2, SearchMode = Mode.Range, SearchFrom = 1000, SearchTo = 2000, AssingMode = Mode.Range, AssignFrom = 1500, AssignTo = 1500 };
+
+            handler.AssignRangeOfIds(settings);
+
+            Assert.Equal(new[] { string.Format(Messages.FORMAT_INFO_CONNECT_SENSOR, 1), string.Format(Messages.FORMAT_INFO_LABEL_SENSOR, 1, 1500), Messages.WARN_MAX_SENSOR_ASSIGNED }, messages);
+            Assert.Contains("sensor|5|1500", File.ReadAllLines(SensorsFile));
+        }
+
         [Theory]
         [InlineData("", "1", "ERR_PORT_SELECTION")]
         [InlineData("/dev/ttyUSB0", "x", "ERR_INVALID_SENSOR_COUNT")]

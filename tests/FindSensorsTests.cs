@@ -106,6 +106,71 @@ namespace F500BacNetEvaluation.Tests
             Assert.False(PortIsOpen());
         }
 
+        [Fact]
+        public void PollingErrorIsShownAndTheWindowCanThenClose()
+        {
+            FormMain formMain = Connect();
+            TreeNode readings = Ui.Field<TreeView>(formMain, "treeDisplay").Nodes[0].Nodes[0];
+
+            var messages = Ui.Answering(() =>
+            {
+                // A reading that names no object makes the polling worker throw.
+                readings.Nodes[0].Tag = null;
+                Ui.PumpUntil(() => Ui.Field<Button>(formMain, "btnConnect").Text == Messages.BUTTON_CONNECT);
+                Ui.Pump(500);
+            });
+
+            Assert.Single(messages);
+            Assert.False(PortIsOpen());
+            Assert.Empty(Ui.Answering(formMain.Close));
+            Assert.False(formMain.Visible);
+        }
+
+        /// <summary>
+        /// A BACnet link on the test's line for the MAC IDs from..to, recording each device alert.
+        /// </summary>
+        private BACnet Open(int fromMacId, int toMacId, List<KeyValuePair<int, IList<BacnetValue>>> alerts)
+        {
+            BACnet bacnet = new BACnet(Port, 9600, fromMacId - 1, toMacId);
+            bacnet._deviceAlert += (id, objectList, mac) => { lock (alerts) alerts.Add(new KeyValuePair<int, IList<BacnetValue>>(id, objectList)); };
+            bacnet.SetBACnet();
+            return bacnet;
+        }
+
+        [Fact]
+        public void SensorsAnsweringTogetherAreReportedWithTheirOwnObjectsAndTakeBinaryStates()
+        {
+            var alerts = new List<KeyValuePair<int, IList<BacnetValue>>>();
+            BACnet bacnet = Open(5, 7, alerts);
+            Ui.PumpUntil(() => alerts.Count == 2);
+
+            foreach (var alert in alerts)
+                Assert.Equal(new BacnetObjectId(BacnetObjectTypes.OBJECT_DEVICE, (uint)alert.Key), alert.Value[0].Value);
+            Assert.True(bacnet.WriteScalarValue(1001, new BacnetObjectId(BacnetObjectTypes.OBJECT_BINARY_VALUE, 0), BacnetPropertyIds.PROP_PRESENT_VALUE, true));
+            Assert.Equal("object|5|0|Smart Avg|enumerated|1", File.ReadAllLines(SensorsFile).First(line => line.Contains("Smart Avg")));
+            bacnet.Close();
+        }
+
+        [Fact]
+        public void SensorWhoseObjectListWasNotReadIsReportedOnItsNextIAm()
+        {
+            var alerts = new List<KeyValuePair<int, IList<BacnetValue>>>();
+            string sensors = File.ReadAllText(SensorsFile);
+            BACnet bacnet = Open(5, 5, alerts);
+            Ui.PumpUntil(() => bacnet._deviceFound);
+
+            // The sensor leaves the bus before its object list is read, so the read times out.
+            File.WriteAllText(SensorsFile, sensors.Replace("sensor|5|1001", "sensor|6|1001"));
+            Ui.Pump(5000);
+            Assert.Empty(alerts);
+            File.WriteAllText(SensorsFile, sensors);
+
+            bacnet._bacnetClient.WhoIs();
+            Ui.PumpUntil(() => alerts.Count == 1, 5000);
+            Assert.Equal(1001, alerts[0].Key);
+            bacnet.Close();
+        }
+
         [Theory]
         [InlineData("BACNet baud", 3u, "Baudrate:38400", false)]
         [InlineData("BACNet baud", 9u, "Baudrate:", false)]

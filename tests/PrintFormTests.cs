@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.IO;
@@ -23,21 +26,51 @@ namespace F500BacNetEvaluation.Tests
             return printForm;
         }
 
+        /// <summary>
+        /// Clicks Save and saves to the file in the save dialog; returns the messages shown.
+        /// </summary>
+        private static List<string> Save(PrintForm printForm, string file)
+        {
+            return Ui.Answering(() => Ui.Field<Button>(printForm, "btnSave").PerformClick(), dialog =>
+            {
+                Control fileName = dialog.Controls.OfType<ComboBox>().Single(box => box.Text.EndsWith(".csv") && !box.Text.StartsWith("CSV"));
+                fileName.Text = file;
+                dialog.BeginInvoke((MethodInvoker)dialog.Controls.OfType<Button>().Single(button => button.Text == "Save").PerformClick);
+            });
+        }
+
         [Fact]
         public void SaveWritesTheRowsAsCsv()
         {
             string file = Path.Combine(Folder, "report.csv");
             PrintForm printForm = Open(2);
 
-            var messages = Ui.Answering(() => Ui.Field<Button>(printForm, "btnSave").PerformClick(), dialog =>
-            {
-                Control fileName = dialog.Controls.OfType<ComboBox>().Single(box => box.Text.EndsWith(".csv") && !box.Text.StartsWith("CSV"));
-                fileName.Text = file;
-                dialog.BeginInvoke((MethodInvoker)dialog.Controls.OfType<Button>().Single(button => button.Text == "Save").PerformClick);
-            });
+            var messages = Save(printForm, file);
 
             Assert.Equal(new[] { Messages.FILE_SAVE_SUCCESS }, messages);
             Assert.Equal(new[] { "MAC Address,Old Device ID,New Device ID,", "5,1001,1500,", "6,1002,1501," }, File.ReadAllLines(file));
+        }
+
+        [Fact]
+        public void SaveOverAFileThatCannotBeDeletedShowsTheFailure()
+        {
+            string file = Path.Combine(Folder, "report.csv");
+            File.WriteAllText(file, "old");
+            PrintForm printForm = Open(2);
+            // An immutable file cannot be deleted, as a file that another program holds open.
+            Process.Start("chattr", "+i " + file).WaitForExit();
+            List<string> messages;
+            try
+            {
+                messages = Save(printForm, file);
+            }
+            finally
+            {
+                Process.Start("chattr", "-i " + file).WaitForExit();
+            }
+
+            Assert.StartsWith(Messages.ERR_SAVE_FILE + Environment.NewLine, messages.Last());
+            Assert.Equal("old", File.ReadAllText(file));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using F500BacNetEvaluation.Forms;
+using Microsoft.Win32;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -71,6 +72,40 @@ namespace F500BacNetEvaluation.Tests
 
             Assert.Equal(new[] { Ui.Message(message) }, messages);
             Assert.False(File.Exists(IniFile));
+        }
+
+        [Theory]
+        [InlineData("9600 // baud")]
+        [InlineData("9600// baud")]
+        [InlineData("// baud")]
+        public void SettingsValuesAreReadWithoutTheirInlineComment(string value)
+        {
+            File.WriteAllText(IniFile, "[settings]\nbaudrate=" + value + "\n");
+            ProcessINIFile ini = new ProcessINIFile();
+            string expected = value.Substring(0, value.IndexOf("//")).Trim();
+
+            Assert.Equal(expected, ini.ReadValue(ProcessINIFile.SECTION_SETTINGS, ProcessINIFile.KEY_BAUDRATE));
+            Assert.Equal(expected, ini.ReadValue(ProcessINIFile.SECTION_SETTINGS, ProcessINIFile.KEY_BAUDRATE, "9600"));
+        }
+
+        [Fact]
+        public void SettingsListPortsPastAUsbDeviceWithoutParameters()
+        {
+            SaveSettings("/dev/ttyUSB0", "9600", false, 5, 5);
+            new ProcessINIFile().WriteValue(ProcessINIFile.SECTION_SETTINGS, ProcessINIFile.KEY_VID_PID, "0403_6001");
+            const string device = @"SYSTEM\CurrentControlSet\Enum\USB\VID_0403&PID_6001";
+            Registry.LocalMachine.CreateSubKey(device + @"\F500TEST").Dispose();
+            try
+            {
+                formSettings dialog = new formSettings();
+
+                Assert.Empty(Ui.Answering(dialog.Show));
+                Assert.Empty(Ui.Field<ComboBox>(dialog, "cmbComPort").Items);
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(device);
+            }
         }
 
         [Fact]

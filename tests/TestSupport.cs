@@ -54,7 +54,8 @@ namespace F500BacNetEvaluation.Tests
                     if (form.GetType().Name == "MessageBoxForm")
                     {
                         texts.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
-                        form.BeginInvoke((MethodInvoker)form.Close);
+                        Button ok = form.Controls.OfType<Button>().FirstOrDefault(button => button.Text == "OK");
+                        form.BeginInvoke(ok != null ? ok.PerformClick : (MethodInvoker)form.Close);
                     }
                     else if (form.Modal && onDialog != null)
                     {

@@ -326,10 +326,10 @@ namespace F500BacNetEvaluation.Helper
                     {
                         Alert(Messages.ERR_DEVICE_FIND_FAILED);
                     }
-                    // This checks assignId before the finally increment, so it is true only when
-                    // AssignFrom + Count - 1 > AssignTo. For example, AssignFrom 10, AssignTo 12
-                    // and Count 4 gives 13 on the last sensor.
-                    if (assignId > settings.AssignTo && sensorCount == settings.Count)
+                    // Once AssignTo has been used, the sensors left are not searched or written,
+                    // so no address above AssignTo is assigned. For example, AssignFrom 10,
+                    // AssignTo 12 and Count 4 stops after the third sensor.
+                    if (assignId >= settings.AssignTo && sensorCount < settings.Count)
                     {
                         Alert(Messages.WARN_MAX_SENSOR_ASSIGNED);
                         break;

@@ -105,14 +105,14 @@ namespace F500BacNetEvaluation.Helper
                 // registry subkeys.
                 string vidpid = "vid_" + vid + "+pid_" + pid;
 
-                var ftdiBusKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum\\FTDIBUS");
+                using var ftdiBusKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum\\FTDIBUS");
 
                 if (ftdiBusKey == null)
                     return null;
 
                 foreach (string subkeyName in ftdiBusKey.GetSubKeyNames())
                 {
-                    var hardwareIdRegKey = ftdiBusKey.OpenSubKey(subkeyName);
+                    using var hardwareIdRegKey = ftdiBusKey.OpenSubKey(subkeyName);
 
                     if (hardwareIdRegKey != null)
                     {
@@ -122,11 +122,11 @@ namespace F500BacNetEvaluation.Helper
                         {
                             foreach (string serialNumber in hardwareIdRegKey.GetSubKeyNames())
                             {
-                                var serialNumberKey = hardwareIdRegKey.OpenSubKey(serialNumber);
+                                using var serialNumberKey = hardwareIdRegKey.OpenSubKey(serialNumber);
 
                                 if (serialNumberKey != null)
                                 {
-                                    var deviceParameters = serialNumberKey.OpenSubKey(REGISTER_KEY_DEVICE_PARAMETER);
+                                    using var deviceParameters = serialNumberKey.OpenSubKey(REGISTER_KEY_DEVICE_PARAMETER);
 
                                     if (deviceParameters != null)
                                     {
@@ -135,10 +135,9 @@ namespace F500BacNetEvaluation.Helper
                                         if (deviceParameters.ValueCount == 0)
                                             continue;
 
-                                        // If PortName is absent, GetValue returns null and
-                                        // ToString throws; the catch then returns null for this
-                                        // port.
-                                        var comPortNumber = deviceParameters.GetValue(REGISTER_KEY_PORT_NAME).ToString();
+                                        // If PortName is absent, the port name is empty, so the
+                                        // search goes on with the next device.
+                                        var comPortNumber = Convert.ToString(deviceParameters.GetValue(REGISTER_KEY_PORT_NAME));
 
                                         // The port name is compared without regard to case, and
                                         // the caller's own spelling is returned.
@@ -199,19 +198,20 @@ namespace F500BacNetEvaluation.Helper
                 // Anchored at the start of the subkey name, with any single character between the
                 // VID and PID parts.
                 Regex vidPidRegex = new Regex(string.Format(PATTERN_VID_PID, vidPidArray[0], vidPidArray[1]), RegexOptions.IgnoreCase);
-                var key = Registry.LocalMachine.OpenSubKey(PATH_USB_CONTROL_SET);
+                using var key = Registry.LocalMachine.OpenSubKey(PATH_USB_CONTROL_SET);
 
                 foreach (string vidPidKey in key.GetSubKeyNames())
                 {
                     if (vidPidRegex.Match(vidPidKey).Success)
                     {
-                        var devicePath = key.OpenSubKey(vidPidKey);
+                        using var devicePath = key.OpenSubKey(vidPidKey);
                         foreach (string devicePathKey in devicePath.GetSubKeyNames())
                         {
-                            var deviceParameters = devicePath.OpenSubKey(devicePathKey).OpenSubKey(SUB_KEY_DEVICE_PARAMS);
+                            using var deviceKey = devicePath.OpenSubKey(devicePathKey);
+                            using var deviceParameters = deviceKey.OpenSubKey(SUB_KEY_DEVICE_PARAMS);
                             // Only ports that currently exist are added, so registry entries for
-                            // unplugged devices are filtered out.
-                            if (comPorts.Contains((string)deviceParameters.GetValue(KEY_PARAM_PORTNAME)))
+                            // unplugged devices, and devices with no parameters, are filtered out.
+                            if (deviceParameters != null && comPorts.Contains((string)deviceParameters.GetValue(KEY_PARAM_PORTNAME)))
                             {
                                 comPortNumbers.Add((string)deviceParameters.GetValue(KEY_PARAM_PORTNAME));
                             }
