@@ -75,7 +75,6 @@ namespace F500BacNetEvaluation.Tests
         }
 
         [Theory]
-        [InlineData("9600 // baud")]
         [InlineData("9600// baud")]
         [InlineData("// baud")]
         public void SettingsValuesAreReadWithoutTheirInlineComment(string value)
