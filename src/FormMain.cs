@@ -407,13 +407,13 @@ namespace F500BacNetEvaluation
         {
             // The default is empty text, an empty tooltip and config placement. It is returned for
             // an empty name, an unknown object or any exception.
-            KeyValuePair<KeyValuePair<string, string>, bool> mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>("", ""), false);
+            KeyValuePair<KeyValuePair<string, string>, bool> deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>("", ""), false);
 
             try
             {
                 string text = string.Empty;
                 if (bacnetValue.ObjectName.ToString() == null || string.IsNullOrEmpty(bacnetValue.ObjectName.ToString()))
-                    return mackData;
+                    return deviceItems;
 
                 switch (Messages.GetValueFromDescription<Messages.DEVICE_OBJECTS>(bacnetValue.ObjectName.ToString()))
                 {
@@ -424,31 +424,31 @@ namespace F500BacNetEvaluation
                         {
                             case 1:
                                 text = Messages.OBJECT_BAUDRATE + ":" + Messages.GetDescription(Messages.BAUDRATE.BAUD_9600);
-                                mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
+                                deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
                                 break;
                             case 2:
                                 text = Messages.OBJECT_BAUDRATE + ":" + Messages.GetDescription(Messages.BAUDRATE.BAUD_19200);
-                                mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
+                                deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
                                 break;
                             case 3:
                                 text = Messages.OBJECT_BAUDRATE + ":" + Messages.GetDescription(Messages.BAUDRATE.BAUD_38400);
-                                mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
+                                deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
                                 break;
                             case 4:
                                 text = Messages.OBJECT_BAUDRATE + ":" + Messages.GetDescription(Messages.BAUDRATE.BAUD_57600);
-                                mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
+                                deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
                                 break;
                             case 5:
                                 text = Messages.OBJECT_BAUDRATE + ":" + Messages.GetDescription(Messages.BAUDRATE.BAUD_76800);
-                                mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
+                                deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
                                 break;
                             case 6:
                                 text = Messages.OBJECT_BAUDRATE + ":" + Messages.GetDescription(Messages.BAUDRATE.BAUD_115200);
-                                mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
+                                deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
                                 break;
                             default:
                                 text = Messages.OBJECT_BAUDRATE + ":" + string.Empty;
-                                mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
+                                deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_BAUD_RATE), false);
                                 break;
                         }
 
@@ -457,15 +457,15 @@ namespace F500BacNetEvaluation
                         // A raw "0" shows as off. Every other value shows as on.
                         string avgMode = bacnetValue.ObjectValue.ToString() == "0" ? Messages.SMARTAVG_OFF : Messages.SMARTAVG_ON;
                         text = Messages.OBJECT_QUICK_AVG + ":" + avgMode;
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_SMART_AVG), false);
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_SMART_AVG), false);
                         break;
                     case Messages.DEVICE_OBJECTS.MAC_ADDRESS:
                         text = Messages.OBJECT_MACADDR + ":" + bacnetValue.ObjectValue.ToString();
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_MAC_ADDRESS), false);
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_MAC_ADDRESS), false);
                         break;
                     case Messages.DEVICE_OBJECTS.SAMPLE_TIME:
                         text = Messages.OBJECT_AVG_TIME + ":" + bacnetValue.ObjectValue.ToString();
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_SAMPLE_TIME), false);
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_SAMPLE_TIME), false);
                         break;
                     case Messages.DEVICE_OBJECTS.CALIB_DATE:
                         string calYear = string.Empty;
@@ -478,9 +478,9 @@ namespace F500BacNetEvaluation
                             // A value shorter than four characters falls to the catch and shows
                             // "---".
                             string vale = bacnetValue.ObjectValue.ToString();
-                            calWeek = vale.Substring(0, 2);
-                            calYr = vale.Substring(2, 2);
-                            calYear = "20" + calWeek;
+                            calYr = vale.Substring(0, 2);
+                            calWeek = vale.Substring(2, 2);
+                            calYear = "20" + calYr;
                         }
                         catch (Exception)
                         {
@@ -488,8 +488,8 @@ namespace F500BacNetEvaluation
                             calWeek = "---";
                             calYr = "---";
                         }
-                        text = Messages.GetDescription(Messages.DEVICE_OBJECTS.CALIB_DATE) + "(Year/Week):" + calYear + "/" + calYr;
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_DATE_CAL), false);
+                        text = Messages.GetDescription(Messages.DEVICE_OBJECTS.CALIB_DATE) + "(Year/Week):" + calYear + "/" + calWeek;
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_DATE_CAL), false);
                         break;
                     case Messages.DEVICE_OBJECTS.BEAD_TEMP:
                         float beadTemp = 0.0f;
@@ -505,7 +505,7 @@ namespace F500BacNetEvaluation
                             beadTemp = 0.0f;
                         }
                         text = Messages.OBJECT_BEAD_TEMP + ":" + beadTemp.ToString();
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_FLOW_BEAD_TEMP), true);
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_FLOW_BEAD_TEMP), true);
                         break;
                     case Messages.DEVICE_OBJECTS.AMBIENT_TEMP:
                         float ambieTemp = 0.0f;
@@ -519,7 +519,7 @@ namespace F500BacNetEvaluation
                             ambieTemp = 0.0f;
                         }
                         text = Messages.OBJECT_AMB_TEMP + ":" + ambieTemp.ToString();
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_AMB_TEMP), true);
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_AMB_TEMP), true);
                         break;
                     case Messages.DEVICE_OBJECTS.BEAD_POWER:
                         float beadPower = 0.0f;
@@ -536,15 +536,15 @@ namespace F500BacNetEvaluation
                             beadPower = 0.0f;
                         }
                         text = Messages.OBJECT_BEAD_PWR + ":" + beadPower.ToString();
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_POWER), true);
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_POWER), true);
                         break;
                     case Messages.DEVICE_OBJECTS.FIRMWARE:
                         text = Messages.OBJECT_FIRMWARE + ":" + bacnetValue.ObjectValue.ToString();
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODEFW_REV), false);
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODEFW_REV), false);
                         break;
                     case Messages.DEVICE_OBJECTS.SERIAL_NUMBER:
                         text = Messages.GetDescription(Messages.DEVICE_OBJECTS.SERIAL_NUMBER) + ":" + bacnetValue.ObjectValue.ToString();
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_SERAIL_SENSOR), false);
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_SERAIL_SENSOR), false);
                         break;
                     case Messages.DEVICE_OBJECTS.VELOCITY:
                         float velc = 0.0f;
@@ -559,23 +559,23 @@ namespace F500BacNetEvaluation
                             velc = 0.0f;
                         }
                         text = Messages.OBJECT_CURR_VELOCITY + "(m/s):" + velc.ToString();
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_VELOCITY), true);
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_VELOCITY), true);
                         break;
                     case Messages.DEVICE_OBJECTS.VELOCITY_HIGH:
                         // Shown unscaled, in mm/s, unlike the current velocity.
                         text = Messages.GetDescription(Messages.DEVICE_OBJECTS.VELOCITY_HIGH) + "(mm/s):" + bacnetValue.ObjectValue.ToString();
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_VEL_HIGH), true);
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_VEL_HIGH), true);
                         break;
                     case Messages.DEVICE_OBJECTS.VELOCITY_LOW:
                         text = Messages.GetDescription(Messages.DEVICE_OBJECTS.VELOCITY_LOW) + "(mm/s):" + bacnetValue.ObjectValue.ToString();
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_VEL_LOW), true);
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_VEL_LOW), true);
                         break;
                     case Messages.DEVICE_OBJECTS.STATUS:
                         text = Messages.GetDescription(Messages.DEVICE_OBJECTS.STATUS) + ":" + bacnetValue.ObjectValue.ToString();
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_STATUS), true);
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(text, Messages.TOOLTIP_NODE_STATUS), true);
                         break;
                     default:
-                        mackData = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(string.Empty, string.Empty), false);
+                        deviceItems = new KeyValuePair<KeyValuePair<string, string>, bool>(new KeyValuePair<string, string>(string.Empty, string.Empty), false);
                         break;
                 }
             }
@@ -583,7 +583,7 @@ namespace F500BacNetEvaluation
             {
 
             }
-            return mackData;
+            return deviceItems;
         }
 
         private void btnSettings_Click(object sender, EventArgs e)
