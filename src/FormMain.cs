@@ -190,11 +190,10 @@ namespace F500BacNetEvaluation
 
                     for (int k = 0; k < treeDisplay.Nodes[i].Nodes[j].Nodes.Count; k++)
                     {
-                        BacReply bacnetValue = new BacReply(new BacnetValue(), new BacnetValue());
+                        BacReply bacnetValue;
                         BacnetObjectId bacnetObjectID = (BacnetObjectId)treeDisplay.Nodes[i].Nodes[j].Nodes[k].Tag;
                         _bACnet.ReadScalarValue(_deviceID, bacnetObjectID, BacnetPropertyIds.PROP_PRESENT_VALUE, out bacnetValue);
 
-                        string text = string.Empty;
                         // Only the display text is refreshed here. Tooltip and placement stay as
                         // DiscoverPoints set them.
                         ChangeNodeText(treeDisplay.Nodes[i].Nodes[j].Nodes[k], GetDeviceItems(bacnetValue).Key.Key);
@@ -340,7 +339,7 @@ namespace F500BacNetEvaluation
             }));
 
             int counter = 0;
-            BacReply bacnetValue = new BacReply(new BacnetValue(), new BacnetValue());
+            BacReply bacnetValue;
             foreach (BacnetValue value in _objectList)
             {
                 // Each entry is cast to BacnetObjectId. The device object itself is skipped and
@@ -353,7 +352,6 @@ namespace F500BacNetEvaluation
                 Utils.SetProgressBarValue(this, pbarSearch, counter);
 
                 _bACnet.ReadScalarValue(_deviceID, id, BacnetPropertyIds.PROP_PRESENT_VALUE, out bacnetValue);
-                string text = string.Empty;
 
                 // MAC id, sample time and smart averaging objects are never added to the tree, so
                 // FillTree never polls them.
@@ -627,7 +625,7 @@ namespace F500BacNetEvaluation
                 string operationText = (sender as Button).Text;
                 // The clicked button's text is upper-cased and compared with SMARTAVG_ON. Any
                 // other text, such as "Off", means turning it off.
-                smartAvgOperation = operationText.ToUpper() == Messages.SMARTAVG_ON ? true : false;
+                smartAvgOperation = operationText.ToUpper() == Messages.SMARTAVG_ON;
 
                 Utils.EnableButton(this, btnConnect, false);
                 Utils.EnableButton(this, btnSettings, false);
@@ -675,7 +673,7 @@ namespace F500BacNetEvaluation
                         string deviceID = treeDisplay.Nodes[i].Text.Split(':')[1].Trim();
                         // The write always targets binary value instance BINARY_VALUE_SMART_AVG on
                         // _bACnet.DeviceID, with 1 for on and 0 for off.
-                        _bACnet.WriteValue(_bACnet.DeviceID, new BacnetObjectId(BacnetObjectTypes.OBJECT_BINARY_VALUE, Convert.ToUInt32(BINARY_VALUE_SMART_AVG)), BacnetPropertyIds.PROP_PRESENT_VALUE, value);
+                        _bACnet.WriteValue(_bACnet.DeviceID, new BacnetObjectId(BacnetObjectTypes.OBJECT_BINARY_VALUE, BINARY_VALUE_SMART_AVG), BacnetPropertyIds.PROP_PRESENT_VALUE, value);
                     }
                 }
 

@@ -185,7 +185,7 @@ namespace F500BacNetEvaluation
                         String strDate = DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToShortTimeString();
                         // The date is right-aligned by subtracting its measured width from the
                         // margin width.
-                        e.Graphics.DrawString(strDate, new Font(dgPrintGrid.Font, FontStyle.Bold), Brushes.Black, e.MarginBounds.Left + (e.MarginBounds.Width - e.Graphics.MeasureString(strDate, new Font(dgPrintGrid.Font, FontStyle.Bold), e.MarginBounds.Width).Width), e.MarginBounds.Top - e.Graphics.MeasureString(Messages.PRINT_PAGE_HEADER, new Font(new Font(dgPrintGrid.Font, FontStyle.Bold), FontStyle.Bold), e.MarginBounds.Width).Height - 13);
+                        e.Graphics.DrawString(strDate, new Font(dgPrintGrid.Font, FontStyle.Bold), Brushes.Black, e.MarginBounds.Left + (e.MarginBounds.Width - e.Graphics.MeasureString(strDate, new Font(dgPrintGrid.Font, FontStyle.Bold), e.MarginBounds.Width).Width), e.MarginBounds.Top - e.Graphics.MeasureString(Messages.PRINT_PAGE_HEADER, new Font(dgPrintGrid.Font, FontStyle.Bold), e.MarginBounds.Width).Height - 13);
 
                         top = e.MarginBounds.Top;
 

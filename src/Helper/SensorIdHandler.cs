@@ -93,7 +93,7 @@ namespace F500BacNetEvaluation.Helper
             // CommunicationFailedException with MAX_RETRY tries and DELAY_EACH_RETRY between them.
             return Utils.Retry<CommunicationFailedException, bool>(() => _bACnet.WriteValue(
                                                   _bACnet.DeviceID,
-                                                  new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_VALUE, Convert.ToUInt32(ANALOG_VALUE_MAC_ID)),
+                                                  new BacnetObjectId(BacnetObjectTypes.OBJECT_ANALOG_VALUE, ANALOG_VALUE_MAC_ID),
                                                   BacnetPropertyIds.PROP_PRESENT_VALUE, id), MAX_RETRY, DELAY_EACH_RETRY);
         }
 
