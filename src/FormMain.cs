@@ -24,7 +24,7 @@ namespace F500BacNetEvaluation
         private bool _stopPolling;
         private int _deviceID;
         IList<BacnetValue> _objectList;
-        formSettings _fromSettings;
+        formSettings _formSettings;
         TreeNode _selectedNode;
         bool _pausePolling;
         BACnet _bACnet;
@@ -46,7 +46,7 @@ namespace F500BacNetEvaluation
         public FormMain()
         {
             _processINIFile = new ProcessINIFile();
-            _fromSettings = new formSettings();
+            _formSettings = new formSettings();
             _stopPolling = true;
 
             InitializeComponent();
@@ -56,8 +56,8 @@ namespace F500BacNetEvaluation
             _comport = _processINIFile.ReadValue(ProcessINIFile.SECTION_SETTINGS, ProcessINIFile.KEY_COM_PORT);
             if (string.IsNullOrWhiteSpace(_comport))
             {
-                _fromSettings.NeedCloseAfterSave = true;
-                _fromSettings.ShowDialog();
+                _formSettings.NeedCloseAfterSave = true;
+                _formSettings.ShowDialog();
             }
 
             btnSettings.BackgroundImage = Properties.Resources.settings;
@@ -73,7 +73,7 @@ namespace F500BacNetEvaluation
                 {
                     if (!ValidateDeviceSettings())
                     {
-                        _fromSettings.ShowDialog();
+                        _formSettings.ShowDialog();
                         return;
                     }
 
@@ -586,7 +586,7 @@ namespace F500BacNetEvaluation
 
         private void btnSettings_Click(object sender, EventArgs e)
         {
-            _fromSettings.ShowDialog();
+            _formSettings.ShowDialog();
         }
 
         private void treeDisplay_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)

@@ -68,7 +68,7 @@ namespace F500BacNetEvaluation.Tests
             SensorIdHandler handler = new SensorIdHandler(new ProcessINIFile(), Port, 9600);
             var messages = new System.Collections.Generic.List<string>();
             handler.ShowMessage += (message, buttons, icon) => messages.Add(message);
-            AssignerSettings settings = new AssignerSettings { Count = 2, SearchMode = Mode.Range, SearchFrom = 1000, SearchTo = 2000, AssingMode = Mode.Range, AssignFrom = 1500, AssignTo = 1500 };
+            AssignerSettings settings = new AssignerSettings { Count = 2, SearchMode = Mode.Range, SearchFrom = 1000, SearchTo = 2000, AssignMode = Mode.Range, AssignFrom = 1500, AssignTo = 1500 };
 
             handler.AssignRangeOfIds(settings);
 

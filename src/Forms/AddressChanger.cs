@@ -100,8 +100,8 @@ namespace F500BacNetEvaluation.Forms
                     throw new Exception(Messages.ERR_INVALID_DEVICE_ID_RANGE);
             }
 
-            settings.AssingMode = rbAssignSingle.Checked ? Mode.Single : Mode.Range;
-            if (settings.AssingMode == Mode.Single)
+            settings.AssignMode = rbAssignSingle.Checked ? Mode.Single : Mode.Range;
+            if (settings.AssignMode == Mode.Single)
             {
                 settings.AssignId = ReadNumber(txtAssignId, Messages.ERR_INVALID_ASSIGN_ID);
             }
@@ -148,7 +148,7 @@ namespace F500BacNetEvaluation.Forms
             {
                 await Task.Run(() =>
                 {
-                    if (settings.AssingMode == Mode.Single)
+                    if (settings.AssignMode == Mode.Single)
                         sensorIdHandler.AssignGivenID(settings);
                     else
                         sensorIdHandler.AssignRangeOfIds(settings);

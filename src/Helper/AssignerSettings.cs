@@ -13,7 +13,7 @@ namespace F500BacNetEvaluation.Helper
         /// </summary>
         public int Count { get; set; }
         public Mode SearchMode { get; set; }
-        public Mode AssingMode { get; set; }
+        public Mode AssignMode { get; set; }
         public int SearchId { get; set; }
         public int SearchFrom { get; set; }
         public int SearchTo { get; set; }

@@ -119,7 +119,7 @@ namespace F500BacNetEvaluation.Helper
                 // The search waits up to 60 seconds, in one-second steps, for the detection event
                 // to set _isDeviceFound.
                 int TotalSearchDuration = 60 * 1000; // 60 seconds wait for the controller to search
-                int ElapsedSeconds = 0;
+                int ElapsedMilliseconds = 0;
 
                 while (_isDeviceFound == false)
                 {
@@ -127,9 +127,9 @@ namespace F500BacNetEvaluation.Helper
                     // thread is not held.
                     Thread.Sleep(1000);
 
-                    ElapsedSeconds = ElapsedSeconds + 1000;
+                    ElapsedMilliseconds = ElapsedMilliseconds + 1000;
 
-                    if (TotalSearchDuration <= ElapsedSeconds)
+                    if (TotalSearchDuration <= ElapsedMilliseconds)
                     {
                         if (searchCounter != null)
                         {
@@ -168,7 +168,7 @@ namespace F500BacNetEvaluation.Helper
 
                             // Shows the remaining whole seconds; at 15 seconds elapsed, (60000 -
                             // 15000) / 1000 = 45.
-                            searchCounter.Invoke(message + "\nWaiting for device to respond....(" + ((TotalSearchDuration - ElapsedSeconds) / 1000).ToString() + ")");
+                            searchCounter.Invoke(message + "\nWaiting for device to respond....(" + ((TotalSearchDuration - ElapsedMilliseconds) / 1000).ToString() + ")");
                         }
                     }
                 }

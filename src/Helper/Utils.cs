@@ -168,7 +168,7 @@ namespace F500BacNetEvaluation.Helper
         public static List<string> GetComPorts(string vidPid)
         {
             // The log file is deleted each time ports are listed.
-            ValidateFile("LogFile.txt");
+            DeleteFile("LogFile.txt");
 
             List<string> comPortNumbers = new List<string>();
 
@@ -257,10 +257,10 @@ namespace F500BacNetEvaluation.Helper
         static string KEY_PARAM_PORTNAME = "PortName";
 
         /// <summary>
-        /// Validate - delete the file if it exists
+        /// Delete the file if it exists
         /// </summary>
         /// <param name="strFileName"></param>
-        private static void ValidateFile(string strFileName)
+        private static void DeleteFile(string strFileName)
         {
             try
             {
